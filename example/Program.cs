@@ -7,10 +7,14 @@ using UnityEngine;
 SwimGearPlugin plugin = new GameObject("BepInEx_Manager").AddComponent<SwimGearPlugin>();
 Player player = new GameObject("Player").AddComponent<Player>();
 // Each argument is an item as Prefab:ItemType, equipped on land.
-ItemDrop.ItemData[] items = Array.ConvertAll(args, arg => new ItemDrop.ItemData
+ItemDrop.ItemData[] items = Array.ConvertAll(args, arg =>
 {
-    m_dropPrefab = new GameObject(arg.Split(':')[0]),
-    m_shared = new ItemDrop.ItemData.SharedData { m_itemType = Enum.Parse<ItemDrop.ItemData.ItemType>(arg.Split(':')[1]) }
+    string[] parts = arg.Split(':');
+    return new ItemDrop.ItemData
+    {
+        m_dropPrefab = new GameObject(parts[0]),
+        m_shared = new ItemDrop.ItemData.SharedData { m_itemType = Enum.Parse<ItemDrop.ItemData.ItemType>(parts[1]) }
+    };
 });
 Array.ForEach(items, item => player.EquipItem(item));
 
