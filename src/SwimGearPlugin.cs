@@ -14,7 +14,7 @@ namespace SwimGear
         public const string Name = "SwimGear";
         public const string Version = "0.1.0";
 
-        private static readonly HashSet<global::ItemDrop.ItemData.ItemType> _types = new HashSet<global::ItemDrop.ItemData.ItemType>();
+        private static readonly HashSet<ItemDrop.ItemData.ItemType> _types = new HashSet<ItemDrop.ItemData.ItemType>();
         private static readonly HashSet<string> _items = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         // The character whose equipment is being handled right now; restored to the
@@ -71,7 +71,7 @@ namespace SwimGear
                 {
                     // Type names are parsed ignoring case. A name that is not a valid item type is
                     // logged and skipped without affecting the other entries.
-                    _types.Add((global::ItemDrop.ItemData.ItemType)Enum.Parse(typeof(global::ItemDrop.ItemData.ItemType), t, true));
+                    _types.Add((ItemDrop.ItemData.ItemType)Enum.Parse(typeof(ItemDrop.ItemData.ItemType), t, true));
                 }
                 catch (Exception)
                 {
@@ -87,7 +87,7 @@ namespace SwimGear
             }
         }
 
-        private static bool Denied(global::ItemDrop.ItemData item)
+        private static bool Denied(ItemDrop.ItemData item)
         {
             // Items without shared data are never excluded.
             if (item == null || item.m_shared == null) return false;
@@ -124,7 +124,7 @@ namespace SwimGear
         [HarmonyPatch(typeof(Humanoid), "UpdateEquipment")]
         private static class Humanoid_UpdateEquipment_Patch
         {
-            private static void Prefix(Humanoid __instance, global::ItemDrop.ItemData ___m_rightItem, global::ItemDrop.ItemData ___m_leftItem, out Character __state)
+            private static void Prefix(Humanoid __instance, ItemDrop.ItemData ___m_rightItem, ItemDrop.ItemData ___m_leftItem, out Character __state)
             {
                 // Save the outer marker before any early return, so the Finalizer always restores
                 // exactly what was there before this call, including null.
@@ -154,7 +154,7 @@ namespace SwimGear
         [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.EquipItem))]
         private static class Humanoid_EquipItem_Patch
         {
-            private static void Prefix(Humanoid __instance, global::ItemDrop.ItemData item, out Character __state)
+            private static void Prefix(Humanoid __instance, ItemDrop.ItemData item, out Character __state)
             {
                 // Same save-and-restore rule as UpdateEquipment, so a call nested inside
                 // UpdateEquipment gives the outer marker back when it ends.
